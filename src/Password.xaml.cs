@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using Bravevia.Phoenix.Authentication;
 using Bravevia.Phoenix.Framework;
 using Bravevia.Phoenix.Localization;
 

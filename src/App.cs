@@ -1,0 +1,25 @@
+using System;
+using System.Windows;
+
+namespace Startup
+{
+    /// <summary>
+    /// The program: one Bootstrapper starts with the application and halts with its exit code.
+    /// </summary>
+    public class App : Application
+    {
+        [STAThread]
+        public static void Main()
+        {
+            App app = new App();
+            Bootstrapper bootstrapper = new AppBootstrapper();
+            app.Startup += (sender, e) => bootstrapper.Startup(e);
+            app.Exit += (sender, e) => bootstrapper.Exit(e);
+            app.Run();
+        }
+
+        class AppBootstrapper : Bootstrapper
+        {
+        }
+    }
+}

@@ -1,0 +1,73 @@
+using System.Threading;
+using System.Windows.Threading;
+
+namespace Startup.SplashScreen
+{
+    /// <summary>
+    /// Shows the splash screen on a thread of its own, so it paints while start-up keeps the main
+    /// thread busy. Calls before Start or after Stop do nothing.
+    /// </summary>
+    public static class SplashScreenHandler
+    {
+        static SplashScreenContext context;
+        static SplashScreenWindow window;
+        static Dispatcher dispatcher;
+
+        /// <summary>
+        /// Returns once the window is shown.
+        /// </summary>
+        public static void Start()
+        {
+            if (dispatcher != null)
+            {
+                return;
+            }
+            SplashScreenContext newContext = new SplashScreenContext();
+            AutoResetEvent shown = new AutoResetEvent(false);
+            Thread thread = new Thread(() =>
+            {
+                window = new SplashScreenWindow { DataContext = newContext };
+                window.Show();
+                dispatcher = Dispatcher.CurrentDispatcher;
+                shown.Set();
+                Dispatcher.Run();
+            });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.IsBackground = true;
+            thread.Start();
+            shown.WaitOne();
+            context = newContext;
+        }
+
+        public static void ChangeSplashText(string text)
+        {
+            if (context != null)
+            {
+                context.SplashText = text;
+            }
+        }
+
+        public static void ChangeProgress(int progress)
+        {
+            if (context != null)
+            {
+                context.Progress = progress;
+            }
+        }
+
+        /// <summary>
+        /// Closes the window and ends its thread.
+        /// </summary>
+        public static void Stop()
+        {
+            if (dispatcher == null)
+            {
+                return;
+            }
+            context = null;
+            dispatcher.Invoke(window.Close);
+            dispatcher.InvokeShutdown();
+            dispatcher = null;
+        }
+    }
+}
