@@ -11,14 +11,13 @@ namespace Startup.SplashScreen
     {
         static SplashScreenContext context;
         static SplashScreenWindow window;
-        static Dispatcher dispatcher;
 
         /// <summary>
         /// Returns once the window is shown.
         /// </summary>
         public static void Start()
         {
-            if (dispatcher != null)
+            if (window != null)
             {
                 return;
             }
@@ -28,7 +27,6 @@ namespace Startup.SplashScreen
             {
                 window = new SplashScreenWindow { DataContext = newContext };
                 window.Show();
-                dispatcher = Dispatcher.CurrentDispatcher;
                 shown.Set();
                 Dispatcher.Run();
             });
@@ -60,14 +58,14 @@ namespace Startup.SplashScreen
         /// </summary>
         public static void Stop()
         {
-            if (dispatcher == null)
+            if (window == null)
             {
                 return;
             }
             context = null;
-            dispatcher.Invoke(window.Close);
-            dispatcher.InvokeShutdown();
-            dispatcher = null;
+            window.Dispatcher.Invoke(window.Close);
+            window.Dispatcher.InvokeShutdown();
+            window = null;
         }
     }
 }
