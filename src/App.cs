@@ -13,7 +13,14 @@ namespace Startup
         {
             App app = new App();
             Bootstrapper bootstrapper = new AppBootstrapper();
-            app.Startup += (sender, e) => bootstrapper.Startup(e);
+            // A message box closed during start-up must not end the program before Startup sets
+            // its exit code; afterwards closing the main window ends it.
+            app.ShutdownMode = ShutdownMode.OnExplicitShutdown;
+            app.Startup += (sender, e) =>
+            {
+                bootstrapper.Startup(e);
+                app.ShutdownMode = ShutdownMode.OnMainWindowClose;
+            };
             app.Exit += (sender, e) => bootstrapper.Exit(e);
             app.Run();
         }

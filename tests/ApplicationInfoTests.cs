@@ -2,6 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Threading;
+using Bravevia.Phoenix.LogService;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Startup.Tests
@@ -60,6 +64,49 @@ namespace Startup.Tests
             File.WriteAllText(this.configPath, "<App><Name/><SetupName/><VersionLevel/><TransformItems/></App>");
 
             Assert.Throws<NullReferenceException>(() => new ApplicationInfo());
+        }
+
+        /// <summary>
+        /// Without the adapter's uninstall key a warning is logged; with it, the adapter in its
+        /// install folder is started.
+        /// </summary>
+        [Fact]
+        public void RunNcCloudAdapterWarnsWhenNotInstalledAndStartsItWhenInstalled()
+        {
+            const string keyPath = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall\\{A12F97E0-5776-45D8-86BC-182B73B5DC37}_is1";
+            const string warnings = "select * from Log where Type = 'Warning' and Text = '维宏云未安装！'";
+            Registry.LocalMachine.DeleteSubKeyTree(keyPath, false);
+            int warned = Log.Query(warnings).Count();
+
+            new ApplicationInfo().RunNcCloudAdapter = true;
+
+            Assert.Equal(warned + 1, Log.Query(warnings).Count());
+
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(folder);
+            string started = Path.Combine(folder, "started");
+            string adapter = Path.Combine(folder, "NcCloudAdapterUI.exe");
+            File.WriteAllText(adapter, "#!/bin/sh\ntouch '" + started + "'\n");
+            Process.Start("chmod", "+x " + adapter).WaitForExit();
+            try
+            {
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(keyPath))
+                {
+                    key.SetValue("InstallLocation", folder);
+                }
+
+                new ApplicationInfo().RunNcCloudAdapter = true;
+
+                for (int i = 0; i < 100 && !File.Exists(started); i++)
+                {
+                    Thread.Sleep(100);
+                }
+                Assert.True(File.Exists(started));
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(keyPath, false);
+            }
         }
     }
 }
