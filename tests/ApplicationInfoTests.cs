@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using Bravevia.Phoenix.LogService;
 using Microsoft.Win32;
 using Xunit;
@@ -84,10 +83,7 @@ namespace Startup.Tests
 
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
             Directory.CreateDirectory(folder);
-            string started = Path.Combine(folder, "started");
-            string adapter = Path.Combine(folder, "NcCloudAdapterUI.exe");
-            File.WriteAllText(adapter, "#!/bin/sh\ntouch '" + started + "'\n");
-            Process.Start("chmod", "+x " + adapter).WaitForExit();
+            string started = TouchScript.Create(Path.Combine(folder, "NcCloudAdapterUI.exe"));
             try
             {
                 using (RegistryKey key = Registry.LocalMachine.CreateSubKey(keyPath))
@@ -97,11 +93,7 @@ namespace Startup.Tests
 
                 new ApplicationInfo().RunNcCloudAdapter = true;
 
-                for (int i = 0; i < 100 && !File.Exists(started); i++)
-                {
-                    Thread.Sleep(100);
-                }
-                Assert.True(File.Exists(started));
+                Assert.True(TouchScript.HasRun(started));
             }
             finally
             {

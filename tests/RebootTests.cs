@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Threading;
 using Xunit;
 
 namespace Startup.Tests
@@ -22,19 +21,13 @@ namespace Startup.Tests
             {
                 resource.CopyTo(file);
             }
-            string started = Path.Combine(folder, "started");
             string program = Path.Combine(folder, "program");
-            File.WriteAllText(program, "#!/bin/sh\ntouch '" + started + "'\n");
-            Process.Start("chmod", "+x " + program).WaitForExit();
+            string started = TouchScript.Create(program);
 
             Process process = Process.Start(new ProcessStartInfo(reboot, string.Format("{0} \"{1}\"", "NoProcessHasThisName", program)) { UseShellExecute = false });
 
             Assert.True(process.WaitForExit(30000));
-            for (int i = 0; i < 100 && !File.Exists(started); i++)
-            {
-                Thread.Sleep(100);
-            }
-            Assert.True(File.Exists(started));
+            Assert.True(TouchScript.HasRun(started));
         }
     }
 }
