@@ -13,13 +13,13 @@ namespace Startup
         {
             App app = new App();
             Bootstrapper bootstrapper = new AppBootstrapper();
-            // A message box closed during start-up must not end the program before Startup sets
-            // its exit code; afterwards closing the main window ends it.
+            // Only explicit shutdowns end the program, so a message box closed during start-up leaves
+            // Startup's exit code; closing the main window that Startup leaves ends it with 0.
             app.ShutdownMode = ShutdownMode.OnExplicitShutdown;
             app.Startup += (sender, e) =>
             {
                 bootstrapper.Startup(e);
-                app.ShutdownMode = ShutdownMode.OnMainWindowClose;
+                app.MainWindow.Closed += (s, args) => app.Shutdown();
             };
             app.Exit += (sender, e) => bootstrapper.Exit(e);
             app.Run();
