@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
@@ -211,17 +212,19 @@ namespace Startup
                         return;
                     }
                     var obj = key.GetValue(nameKey);
+                    key.Dispose();
                     if (obj == null)
                     {
                         Log.Warning(Localizer.LS("Startup.ncCloudAdapterNotInstall", "维宏云未安装！"));
                         return;
                     }
-                    this.ncCloudAdapterPath = Path.Combine(obj.ToString(), "NcCloudAdapterUI.exe");
-                    if (!File.Exists(ncCloudAdapterPath))
+                    var path = Path.Combine(obj.ToString(), "NcCloudAdapterUI.exe");
+                    if (!File.Exists(path))
                     {
                         Log.Warning(Localizer.LS("Startup.ncCloudAdapterNotInstall", "维宏云未安装！"));
                         return;
                     }
+                    this.ncCloudAdapterPath = path;
                 }
                 // Any failure here, including a failed process start, is only logged as a warning
                 // and is never thrown.
@@ -419,6 +422,7 @@ namespace Startup
             MD5 md5Hash = MD5.Create();
             // Compute the hash of the stream.
             byte[] data = md5Hash.ComputeHash(inputStream);
+            md5Hash.Dispose();
             //将byte[]转换成string
             return BitConverter.ToString(data);
         }
@@ -664,20 +668,23 @@ namespace Startup
                 {
                     this.Workgroup = "BRAVEVIA";
                 }
+                NativeMethods.NetApiBufferFree(pDomain);
 
-                // The first Ethernet adapter that has both a unicast address and a gateway is
-                // used, taking the first entry of each. If none qualifies, the three address
-                // properties stay null.
+                // The first Ethernet adapter that has both an IPv4 unicast address and an IPv4
+                // gateway is used, taking the first IPv4 entry of each. If none qualifies, the
+                // three address properties stay null.
                 foreach (System.Net.NetworkInformation.NetworkInterface adapter in System.Net.NetworkInformation.NetworkInterface.GetAllNetworkInterfaces())
                 {
                     if (adapter.NetworkInterfaceType == System.Net.NetworkInformation.NetworkInterfaceType.Ethernet)
                     {
                         var ipInfo = adapter.GetIPProperties();
-                        if (ipInfo.UnicastAddresses.Count > 0 && ipInfo.GatewayAddresses.Count > 0)
+                        var unicast = ipInfo.UnicastAddresses.FirstOrDefault(a => a.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork);
+                        var gateway = ipInfo.GatewayAddresses.FirstOrDefault(a => a.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork);
+                        if (unicast != null && gateway != null)
                         {
-                            this.IPAddress = ipInfo.UnicastAddresses[0].Address.ToString();
-                            this.IPv4Mask = ipInfo.UnicastAddresses[0].IPv4Mask.ToString();
-                            this.DefaultGateWay = ipInfo.GatewayAddresses[0].Address.ToString();
+                            this.IPAddress = unicast.Address.ToString();
+                            this.IPv4Mask = unicast.IPv4Mask.ToString();
+                            this.DefaultGateWay = gateway.Address.ToString();
                             break;
                         }
                     }

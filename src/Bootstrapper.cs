@@ -429,7 +429,10 @@ namespace Startup
                 // If several "id:" arguments are given, the last one wins.
                 if (text.StartsWith("id:"))
                 {
-                    int.TryParse(text.Substring(3), out pid);
+                    if (!int.TryParse(text.Substring(3), out pid))
+                    {
+                        pid = -1;
+                    }
                 }
             }
             if (pid == -1)

@@ -660,7 +660,7 @@ namespace Startup
             }
 
             // Without DefaultTypes nothing is loaded, subscribed or bound, so view stays null and
-            // Refresh must not run.
+            // Refresh skips it.
             if (DefaultTypes == null)
             {
                 return;
@@ -701,6 +701,15 @@ namespace Startup
 
 
             Log.LogItemCallBack += CaseLog;
+            // The log service lets go of the list when the window that hosts it closes.
+            this.Loaded += (s, args) =>
+            {
+                Window window = Window.GetWindow(this);
+                if (window != null)
+                {
+                    window.Closed += (sender, a) => Log.LogItemCallBack -= CaseLog;
+                }
+            };
 
             // Loading the history before binding lets the view's first refresh include the stored
             // entries.
@@ -829,7 +838,10 @@ namespace Startup
         /// </summary>
         void Refresh()
         {
-            view.Refresh();
+            if (view != null)
+            {
+                view.Refresh();
+            }
 
             if (this.Items.Count > 0)
             {

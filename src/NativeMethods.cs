@@ -5,8 +5,8 @@ using System.Runtime.InteropServices;
 namespace Startup
 {
     /// <summary>
-    /// P/Invoke declarations. NetGetJoinInformation returns a buffer that holds the name, and the
-    /// caller reads it as a string.
+    /// P/Invoke declarations. NetGetJoinInformation returns a buffer that holds the name; the
+    /// caller reads it as a string and frees it with NetApiBufferFree.
     /// </summary>
     internal class NativeMethods
     {
@@ -50,6 +50,12 @@ namespace Startup
         /// <returns>如果函数成功NERR_Success返回NERR_Success。否则返回相应的错误代码。</returns>
         [DllImport("Netapi32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
         internal static extern int NetGetJoinInformation(string server, out IntPtr domain, out NetJoinStatus status);
+
+        /// <summary>
+        /// Frees a buffer that a Netapi32 function allocated.
+        /// </summary>
+        [DllImport("Netapi32.dll")]
+        internal static extern int NetApiBufferFree(IntPtr buffer);
 
         /// <summary>
         /// Returns the previous execution state, or 0 when the call fails.

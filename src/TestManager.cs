@@ -179,10 +179,11 @@ namespace Startup
                 Console.WriteLine("程序退出，退出码x：。。。。。。");
             }
 
-            if (Timer != null)
+            // Taken in one step, so a second caller on another thread finds null.
+            var timer = Interlocked.Exchange(ref Timer, null);
+            if (timer != null)
             {
-                Timer.Dispose();
-                Timer = null;
+                timer.Dispose();
             }
 
             Runtime.Instance.Application.SendMajor(Shutdown, ApplicationResult);

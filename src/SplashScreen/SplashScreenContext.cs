@@ -125,6 +125,7 @@ namespace Startup.SplashScreen
                     }
                     catch
                     {
+                        image = null;
                         return null;
                     }
                 }
