@@ -141,8 +141,8 @@ namespace Startup
             this.TransformItems = new List<ExpandoObject>();
             foreach (var item in items)
             {
-                var execoObj = new ExpandoObject();
-                IDictionary<string, object> dict = execoObj;
+                var transformItem = new ExpandoObject();
+                IDictionary<string, object> dict = transformItem;
                 // Example: <Copy From="a" To="b"/> yields Type="Copy", From="a", To="b". An
                 // attribute named Type overwrites the element name because attributes are written
                 // afterwards.
@@ -156,7 +156,7 @@ namespace Startup
                     }
                 }
 
-                this.TransformItems.Add(execoObj);
+                this.TransformItems.Add(transformItem);
             }
 
         }
@@ -342,14 +342,14 @@ namespace Startup
             if (CheckIsBusy()) return;
             // reboot.exe is written out before the process ends. Exit codes: 1104 when
             // IsSystemShell is set, otherwise 1101. Reboot uses 1103 and shutdown uses 1102.
-            Downloadreboot();
+            DownloadReboot();
             if (this.IsSystemShell)
             {
-                Application.Current.Shutdown(1104);
+                Application.Current.Shutdown(Bootstrapper.RESTART_NCTUNE_CODE);
             }
             else
             {
-                Application.Current.Shutdown(1101);
+                Application.Current.Shutdown(Bootstrapper.RESTART_SOFT_CODE);
             }
         }
 
@@ -358,7 +358,7 @@ namespace Startup
         /// directory. The write is skipped when an existing file has the same MD5. If hashing
         /// fails, the file is overwritten. Write failures are only logged.
         /// </summary>
-        static void Downloadreboot()
+        static void DownloadReboot()
         {
             try
             {
@@ -475,7 +475,7 @@ namespace Startup
         void DoDirectReboot()
         {
             if (CheckIsBusy()) return;
-            Application.Current.Shutdown(1103);
+            Application.Current.Shutdown(Bootstrapper.RESTART_COMPUTER_CODE);
         }
 
         void DoShutdown()
@@ -490,7 +490,7 @@ namespace Startup
         void DoDirectShutdown()
         {
             if (CheckIsBusy()) return;
-            Application.Current.Shutdown(1102);
+            Application.Current.Shutdown(Bootstrapper.SHUTDOWN_COMPUTER_CODE);
         }
 
         /// <summary>
@@ -581,10 +581,10 @@ namespace Startup
             if (Process.GetProcessesByName("explorer").Length == 0)
             {
                 var info = new ProcessStartInfo();
-                var windr = Environment.GetEnvironmentVariable("windir");
+                var windir = Environment.GetEnvironmentVariable("windir");
                 // Fallback used when the windir variable is unset or empty.
-                if (string.IsNullOrEmpty(windr)) windr = "c:\\windows\\";
-                info.WorkingDirectory = windr;
+                if (string.IsNullOrEmpty(windir)) windir = "c:\\windows\\";
+                info.WorkingDirectory = windir;
                 info.FileName = "explorer.exe";
                 Process.Start(info);
                 System.Threading.Thread.Sleep(100);
