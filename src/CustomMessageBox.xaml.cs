@@ -23,14 +23,14 @@ namespace Startup
             {
                 this.imgIcon.Source = icon.ToImageSource();
             }
-            this.btnOK.Content = okText.TryAddKeyboardAccellerator();
+            this.btnOK.Content = okText.TryAddKeyboardAccelerator();
             if (cancelText == null)
             {
                 this.btnCancel.Visibility = Visibility.Collapsed;
             }
             else
             {
-                this.btnCancel.Content = cancelText.TryAddKeyboardAccellerator();
+                this.btnCancel.Content = cancelText.TryAddKeyboardAccelerator();
             }
         }
 

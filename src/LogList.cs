@@ -75,9 +75,9 @@ namespace Startup
 
         Predicate<object> ViewFilter { get; set; }
 
-        Collection<string> DisplaydTypes { get; set; }
+        Collection<string> DisplayedTypes { get; set; }
 
-        Collection<string> disfaultCollection { get; set; }
+        Collection<string> defaultCollection { get; set; }
 
         public static readonly DependencyProperty LogDetailWindowStyleProperty = DependencyProperty.Register("LogDetailWindowStyle", typeof(Style), typeof(LogView),
                 new UIPropertyMetadata(null, null));
@@ -108,7 +108,7 @@ namespace Startup
         {
             get
             {
-                if (DisplaydTypes.Contains(informationFlag))
+                if (DisplayedTypes.Contains(informationFlag))
                 {
                     return true;
                 }
@@ -118,20 +118,20 @@ namespace Startup
             {
                 if (value)
                 {
-                    if (DisplaydTypes.Contains(informationFlag))
+                    if (DisplayedTypes.Contains(informationFlag))
                     {
                         return;
                     }
-                    DisplaydTypes.Add(informationFlag);
+                    DisplayedTypes.Add(informationFlag);
                 }
                 else
                 {
-                    if (DisplaydTypes.Contains(informationFlag))
+                    if (DisplayedTypes.Contains(informationFlag))
                     {
-                        DisplaydTypes.Remove(informationFlag);
+                        DisplayedTypes.Remove(informationFlag);
                     }
                 }
-                DefaultTypes = string.Join(",", DisplaydTypes);
+                DefaultTypes = string.Join(",", DisplayedTypes);
                 Refresh();
             }
         }
@@ -140,7 +140,7 @@ namespace Startup
         {
             get
             {
-                if (DisplaydTypes.Contains(warnFlag))
+                if (DisplayedTypes.Contains(warnFlag))
                 {
                     return true;
                 }
@@ -151,20 +151,20 @@ namespace Startup
             {
                 if (value)
                 {
-                    if (DisplaydTypes.Contains(warnFlag))
+                    if (DisplayedTypes.Contains(warnFlag))
                     {
                         return;
                     }
-                    DisplaydTypes.Add(warnFlag);
+                    DisplayedTypes.Add(warnFlag);
                 }
                 else
                 {
-                    if (DisplaydTypes.Contains(warnFlag))
+                    if (DisplayedTypes.Contains(warnFlag))
                     {
-                        DisplaydTypes.Remove(warnFlag);
+                        DisplayedTypes.Remove(warnFlag);
                     }
                 }
-                DefaultTypes = string.Join(",", DisplaydTypes);
+                DefaultTypes = string.Join(",", DisplayedTypes);
                 Refresh();
             }
         }
@@ -173,7 +173,7 @@ namespace Startup
         {
             get
             {
-                if (DisplaydTypes.Contains(errorFlag))
+                if (DisplayedTypes.Contains(errorFlag))
                 {
                     return true;
                 }
@@ -184,20 +184,20 @@ namespace Startup
             {
                 if (value)
                 {
-                    if (DisplaydTypes.Contains(errorFlag))
+                    if (DisplayedTypes.Contains(errorFlag))
                     {
                         return;
                     }
-                    DisplaydTypes.Add(errorFlag);
+                    DisplayedTypes.Add(errorFlag);
                 }
                 else
                 {
-                    if (DisplaydTypes.Contains(errorFlag))
+                    if (DisplayedTypes.Contains(errorFlag))
                     {
-                        DisplaydTypes.Remove(errorFlag);
+                        DisplayedTypes.Remove(errorFlag);
                     }
                 }
-                DefaultTypes = string.Join(",", DisplaydTypes);
+                DefaultTypes = string.Join(",", DisplayedTypes);
                 Refresh();
             }
         }
@@ -218,18 +218,18 @@ namespace Startup
             {
                 if (value)
                 {
-                    if (!DisplaydTypes.Contains(errorFlag))
+                    if (!DisplayedTypes.Contains(errorFlag))
                     {
-                        DisplaydTypes.Add(errorFlag);
+                        DisplayedTypes.Add(errorFlag);
                     }
 
-                    if (!DisplaydTypes.Contains(warnFlag))
+                    if (!DisplayedTypes.Contains(warnFlag))
                     {
-                        DisplaydTypes.Add(warnFlag);
+                        DisplayedTypes.Add(warnFlag);
                     }
-                    if (!DisplaydTypes.Contains(errorFlag))
+                    if (!DisplayedTypes.Contains(errorFlag))
                     {
-                        DisplaydTypes.Add(errorFlag);
+                        DisplayedTypes.Add(errorFlag);
                     }
                     // These setters repeat the Add/Remove above; each returns early or is a no-op
                     // when the flag is already in the wanted state, and otherwise updates
@@ -240,19 +240,19 @@ namespace Startup
                 }
                 else
                 {
-                    if (DisplaydTypes.Contains(errorFlag))
+                    if (DisplayedTypes.Contains(errorFlag))
                     {
-                        DisplaydTypes.Remove(errorFlag);
+                        DisplayedTypes.Remove(errorFlag);
                     }
 
-                    if (DisplaydTypes.Contains(informationFlag))
+                    if (DisplayedTypes.Contains(informationFlag))
                     {
-                        DisplaydTypes.Remove(informationFlag);
+                        DisplayedTypes.Remove(informationFlag);
                     }
 
-                    if (DisplaydTypes.Contains(warnFlag))
+                    if (DisplayedTypes.Contains(warnFlag))
                     {
-                        DisplaydTypes.Remove(warnFlag);
+                        DisplayedTypes.Remove(warnFlag);
                     }
 
                     IsShowWarning = false;
@@ -260,7 +260,7 @@ namespace Startup
                     IsShowInformation = false;
                 }
 
-                DefaultTypes = string.Join(",", DisplaydTypes);
+                DefaultTypes = string.Join(",", DisplayedTypes);
                 Refresh();
             }
         }
@@ -290,7 +290,7 @@ namespace Startup
                 }
                 ChangeFilter(value);
                 Refresh();
-                DefaultTypes = string.Join(",", DisplaydTypes);
+                DefaultTypes = string.Join(",", DisplayedTypes);
             }
         }
 
@@ -306,7 +306,7 @@ namespace Startup
             }
             TargetTypes.Clear();
             // Entries are trimmed but not filtered, so "a,,b" adds an empty type.
-            string[] typeArr = types.Split(','); ;
+            string[] typeArr = types.Split(',');
             foreach (string str in typeArr)
             {
                 string s = str.Trim();
@@ -359,7 +359,7 @@ namespace Startup
         {
             foreach (string type in TargetTypes)
             {
-                if (!DisplaydTypes.Contains(type))
+                if (!DisplayedTypes.Contains(type))
                 {
                     return false;
                 }
@@ -384,9 +384,9 @@ namespace Startup
         {
             foreach (string type in TargetTypes)
             {
-                if (!DisplaydTypes.Contains(type))
+                if (!DisplayedTypes.Contains(type))
                 {
-                    DisplaydTypes.Add(type);
+                    DisplayedTypes.Add(type);
                 }
             }
         }
@@ -397,9 +397,9 @@ namespace Startup
             {
                 // Loops because a Collection may hold the same flag twice, for example when
                 // DefaultTypes lists it twice.
-                while (DisplaydTypes.Contains(type))
+                while (DisplayedTypes.Contains(type))
                 {
-                    DisplaydTypes.Remove(type);
+                    DisplayedTypes.Remove(type);
                 }
             }
         }
@@ -411,8 +411,8 @@ namespace Startup
         {
             CheckingTypes = string.Empty;
             LogCollection = new List<LogElement>();
-            DisplaydTypes = new Collection<string>();
-            disfaultCollection = new Collection<string>();
+            DisplayedTypes = new Collection<string>();
+            defaultCollection = new Collection<string>();
 
             this.MouseDoubleClick += delegate(object s, MouseButtonEventArgs e)
             {
@@ -649,7 +649,7 @@ namespace Startup
         }
         #endregion
 
-        #region OverrideMethods 初始化Log数据IniteLogCollection
+        #region OverrideMethods 初始化Log数据InitLogCollection
         protected override void OnInitialized(EventArgs e)
         {
             base.OnInitialized(e);
@@ -671,10 +671,10 @@ namespace Startup
             foreach (string str in types)
             {
                 string s = str.Trim();
-                DisplaydTypes.Add(s);
-                // disfaultCollection keeps the initial types and decides which live log items are
-                // accepted, while DisplaydTypes only decides what is currently shown.
-                disfaultCollection.Add(s);
+                DisplayedTypes.Add(s);
+                // defaultCollection keeps the initial types and decides which live log items are
+                // accepted, while DisplayedTypes only decides what is currently shown.
+                defaultCollection.Add(s);
             }
 
             ViewFilter = item =>
@@ -690,7 +690,7 @@ namespace Startup
                     return false;
                 }
 
-                if (DisplaydTypes.Contains(le.Flag))
+                if (DisplayedTypes.Contains(le.Flag))
                 {
                     return true;
                 }
@@ -700,20 +700,20 @@ namespace Startup
 
 
 
-            Log.LogItemCallBack += CaseLog;
+            Log.LogItemCallBack += ReceiveLog;
             // The log service lets go of the list when the window that hosts it closes.
             this.Loaded += (s, args) =>
             {
                 Window window = Window.GetWindow(this);
                 if (window != null)
                 {
-                    window.Closed += (sender, a) => Log.LogItemCallBack -= CaseLog;
+                    window.Closed += (sender, a) => Log.LogItemCallBack -= ReceiveLog;
                 }
             };
 
             // Loading the history before binding lets the view's first refresh include the stored
             // entries.
-            IniteLogCollection();
+            InitLogCollection();
 
 
             if (IsUseDefaultContextMenu)
@@ -725,10 +725,10 @@ namespace Startup
         }
 
 
-        private void IniteLogCollection()
+        private void InitLogCollection()
         {
             string sqlStr = string.Empty;
-            foreach (var str in DisplaydTypes)
+            foreach (var str in DisplayedTypes)
             {
                 // Single quotes are doubled so a flag value cannot end the SQL string literal.
                 string escaped = str == null ? str : str.Replace("'", "''");
@@ -766,7 +766,7 @@ namespace Startup
         /// Receives a log item from the log service and queues it for display on the UI thread.
         /// </summary>
         /// <param name="item"></param>
-        private void CaseLog(LogItem item)
+        private void ReceiveLog(LogItem item)
         {
             // The log service can call from any thread, so the list is changed only on the UI
             // dispatcher.
@@ -778,7 +778,7 @@ namespace Startup
             LogItem logItem = (LogItem)item;
             // Flags outside the initial DefaultTypes are dropped, even if they were enabled later
             // through the menu.
-            if (!disfaultCollection.Contains(logItem.Flag))
+            if (!defaultCollection.Contains(logItem.Flag))
             {
                 return;
             }

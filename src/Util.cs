@@ -29,7 +29,7 @@ namespace Startup
         /// </summary>
         /// <param name="input">输入源</param>
         /// <returns></returns>
-        internal static string TryAddKeyboardAccellerator(this string input)
+        internal static string TryAddKeyboardAccelerator(this string input)
         {
             // Input that already has an underscore anywhere is returned unchanged. Otherwise a
             // leading underscore makes the first character the access key, e.g. "File" becomes
