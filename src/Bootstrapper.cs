@@ -353,9 +353,9 @@ namespace Startup
                 // SetData alone does not reach the loader context already in use; these internal
                 // .NET Framework members push the new private bin path into it. If either is
                 // absent, GetMethod returns null and the resulting exception is reported below.
-                MethodInfo method = typeof(AppDomainSetup).GetMethod("UpdateContextProperty", BindingFlags.NonPublic | BindingFlags.Static);
-                MethodInfo method2 = typeof(AppDomain).GetMethod("GetFusionContext", BindingFlags.NonPublic | BindingFlags.Instance);
-                method.Invoke(null, new object[] { method2.Invoke(AppDomain.CurrentDomain, null), "PRIVATE_BINPATH", privatePath });
+                MethodInfo updateContextProperty = typeof(AppDomainSetup).GetMethod("UpdateContextProperty", BindingFlags.NonPublic | BindingFlags.Static);
+                MethodInfo getFusionContext = typeof(AppDomain).GetMethod("GetFusionContext", BindingFlags.NonPublic | BindingFlags.Instance);
+                updateContextProperty.Invoke(null, new object[] { getFusionContext.Invoke(AppDomain.CurrentDomain, null), "PRIVATE_BINPATH", privatePath });
 
             }
             catch (Exception ex)

@@ -28,8 +28,8 @@ namespace Startup
         {
             work = new BackgroundWorker();
             work.WorkerSupportsCancellation = true;
-            work.DoWork += new System.ComponentModel.DoWorkEventHandler(work_DoWork);
-            work.RunWorkerCompleted += new System.ComponentModel.RunWorkerCompletedEventHandler(work_RunWorkerCompleted);
+            work.DoWork += work_DoWork;
+            work.RunWorkerCompleted += work_RunWorkerCompleted;
 
             TimerLua = new NLua();
             Lua = new NLua();

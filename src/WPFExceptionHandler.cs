@@ -24,9 +24,8 @@ namespace Startup
         public event EventHandler<ExceptionInfo> Handling;
         private void Current_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
-            if (e.Exception is COMException)
+            if (e.Exception is COMException co)
             {
-                COMException co = e.Exception as COMException;
                 // COM errors with either clipboard code are marked handled and dropped without
                 // raising Handling. Every other exception is passed on with the third
                 // ExceptionInfo argument set to true.
